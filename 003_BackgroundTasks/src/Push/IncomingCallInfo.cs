@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+using Windows.UI.Xaml.Media.Imaging;
+
+namespace BackgroundTasks.Push
+{
+    /// <summary>
+    /// Data contract for incoming call details; its members come from the interface.
+    /// </summary>
+    [DataContract]
+    internal sealed class IncomingCallInfo : IIncomingCallInfoClass
+    {
+        
+    }
+}
