@@ -17,9 +17,11 @@ namespace ChannelModule
 	[Threading(ThreadingModel.Both)]
 	public sealed class WindowsPhoneNative : global::ChannelModule.IWindowsPhoneNativeClass, IStringable
 	{
-		public extern WindowsPhoneNative([In]  ScriptNotifyDelegate scriptNotify);
-		public extern void notify([In]  string parameter);
-		extern string IStringable.ToString();
+		private readonly ScriptNotifyChannel _channel;
+
+		public WindowsPhoneNative([In]  ScriptNotifyDelegate scriptNotify) => _channel = new ScriptNotifyChannel(scriptNotify);
+		public void notify([In]  string parameter) => _channel.notify(parameter);
+		string IStringable.ToString() => _channel.ToString();
 	}
 
     [AllowForWeb]

@@ -1,0 +1,60 @@
+// Stand-in for the host (Windows Runtime): Windows.ApplicationModel.Background. The task
+// instance here is the OS's part: it hands trigger details to Run, tracks the deferral and
+// raises Canceled.
+using System.Threading.Tasks;
+
+namespace Windows.ApplicationModel.Background
+{
+    public interface IBackgroundTask
+    {
+        void Run(IBackgroundTaskInstance taskInstance);
+    }
+
+    public enum BackgroundTaskCancellationReason { Abort, Terminating, LoggingOff, ServicingUpdate, IdleTask, Uninstall, ConditionLoss, SystemPolicy, QuietHoursEntered, ExecutionTimeExceeded, ResourceRevocation, EnergySaver }
+
+    public delegate void BackgroundTaskCanceledEventHandler(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason);
+
+    public interface IBackgroundTaskInstance
+    {
+        object TriggerDetails { get; }
+        event BackgroundTaskCanceledEventHandler Canceled;
+        BackgroundTaskDeferral GetDeferral();
+    }
+
+    public sealed class BackgroundTaskDeferral
+    {
+        private readonly TaskCompletionSource<bool> _completed;
+
+        internal BackgroundTaskDeferral(TaskCompletionSource<bool> completed) => _completed = completed;
+
+        public void Complete() => _completed.TrySetResult(true);
+    }
+
+    /// <summary>The instance the host hands to a task's Run.</summary>
+    public sealed class BackgroundTaskInstance : IBackgroundTaskInstance
+    {
+        private readonly TaskCompletionSource<bool> _deferral = new TaskCompletionSource<bool>();
+        private bool _deferred;
+
+        public BackgroundTaskInstance(object triggerDetails = null) => TriggerDetails = triggerDetails;
+
+        public object TriggerDetails { get; }
+
+        public event BackgroundTaskCanceledEventHandler Canceled;
+
+        public BackgroundTaskDeferral GetDeferral()
+        {
+            _deferred = true;
+            return new BackgroundTaskDeferral(_deferral);
+        }
+
+        /// <summary>Runs the task; the returned task ends when Run returns without a deferral, or when its deferral completes.</summary>
+        public Task RunAsync(IBackgroundTask task)
+        {
+            task.Run(this);
+            return _deferred ? _deferral.Task : Task.CompletedTask;
+        }
+
+        public void Cancel(BackgroundTaskCancellationReason reason = BackgroundTaskCancellationReason.Abort) => Canceled?.Invoke(this, reason);
+    }
+}
