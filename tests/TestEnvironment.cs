@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using BackgroundTasks.Helper;
 using LINE.Log;
+using TalkBizModule.Database;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Gives each test its own app-data folder and the log lines written during it.</summary>
+/// <summary>
+/// Gives each test its own app-data folder and the log lines written during it, and a fresh start for the
+/// tasks, as each runs in a process of its own.
+/// </summary>
 public abstract class TestEnvironment
 {
     private static readonly List<string> Lines = new();
@@ -19,6 +24,9 @@ public abstract class TestEnvironment
         Directory.CreateDirectory(AppData);
         Environment.SetEnvironmentVariable("APP_DATA_DIR", AppData);
         lock (Lines) Lines.Clear();
+        BackgroundProjectHelper2.Instance.DbInitialized = false;
+        LineDB.Instance.Close();
+        ChatDB.Instance.Close();
     }
 
     protected string AppData { get; }

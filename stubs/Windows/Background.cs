@@ -48,11 +48,16 @@ namespace Windows.ApplicationModel.Background
             return new BackgroundTaskDeferral(_deferral);
         }
 
-        /// <summary>Runs the task; the returned task ends when Run returns without a deferral, or when its deferral completes.</summary>
-        public Task RunAsync(IBackgroundTask task)
+        /// <summary>Calls the task's Run on a thread-pool thread, as the OS does; ends when Run returns.</summary>
+        public Task StartAsync(IBackgroundTask task) => Task.Run(() => task.Run(this));
+
+        /// <summary>After StartAsync: ends at once when Run took no deferral, else when the deferral completes.</summary>
+        public Task WhenCompleted() => _deferred ? _deferral.Task : Task.CompletedTask;
+
+        public async Task RunAsync(IBackgroundTask task)
         {
-            task.Run(this);
-            return _deferred ? _deferral.Task : Task.CompletedTask;
+            await StartAsync(task);
+            await WhenCompleted();
         }
 
         public void Cancel(BackgroundTaskCancellationReason reason = BackgroundTaskCancellationReason.Abort) => Canceled?.Invoke(this, reason);

@@ -1,7 +1,10 @@
 // Stand-in for the host (Windows Runtime): Windows.Foundation, its metadata attributes and the
 // Task bridge. Plain attributes and the members the app calls, nothing more.
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 
 namespace Windows.Foundation
 {
@@ -14,10 +17,43 @@ namespace Windows.Foundation
     {
     }
 
+    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
+
     internal sealed class TaskAsyncAction : IAsyncAction
     {
         internal TaskAsyncAction(Task task) => Task = task;
         internal Task Task { get; }
+    }
+}
+
+namespace Windows.Foundation.Collections
+{
+    public sealed class ValueSet : Dictionary<string, object>
+    {
+    }
+
+    /// <summary>Values kept in a JSON file: read on each get, written on each set, so another process sees them.</summary>
+    public sealed class PropertySet
+    {
+        private readonly string _path;
+
+        internal PropertySet(string path) => _path = path;
+
+        public object this[string key]
+        {
+            get => Load().TryGetValue(key, out var value) ? value : null;
+            set
+            {
+                var values = Load();
+                values[key] = value;
+                File.WriteAllText(_path, JsonConvert.SerializeObject(values, Formatting.Indented));
+            }
+        }
+
+        public bool ContainsKey(string key) => Load().ContainsKey(key);
+
+        private Dictionary<string, object> Load() =>
+            File.Exists(_path) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(_path)) : new Dictionary<string, object>();
     }
 }
 

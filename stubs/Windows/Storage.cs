@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Windows.Foundation.Collections;
 
 namespace Windows.Storage
 {
@@ -17,6 +18,16 @@ namespace Windows.Storage
         public StorageFolder LocalFolder => StorageFolder.Open(Path.Combine(RootPath, "LocalState"));
 
         public StorageFolder TemporaryFolder => StorageFolder.Open(Path.Combine(RootPath, "TempState"));
+
+        /// <summary>Kept in one file, settings.json, in the app-data folder.</summary>
+        public ApplicationDataContainer LocalSettings => new ApplicationDataContainer(Path.Combine(StorageFolder.Open(RootPath).Path, "settings.json"));
+    }
+
+    public sealed class ApplicationDataContainer
+    {
+        internal ApplicationDataContainer(string path) => Values = new PropertySet(path);
+
+        public PropertySet Values { get; }
     }
 
     public sealed class StorageFolder
@@ -34,7 +45,7 @@ namespace Windows.Storage
         /// <summary>Fails with FileNotFoundException when the folder does not exist.</summary>
         public Task<StorageFolder> GetFolderAsync(string name) => Task.Run(() =>
         {
-            var path = System.IO.Path.Combine(Path, name);
+            var path = global::System.IO.Path.Combine(Path, name);
             if (!Directory.Exists(path))
             {
                 throw new FileNotFoundException("No such folder", path);

@@ -1,7 +1,8 @@
-// Stand-in for the host (Windows Runtime): Windows.Web.Http, handing on to System.Net.Http.
+// Stand-in for the host (Windows Runtime): Windows.Web.Http, handing on to Http.
 using System;
 using System.Net;
 using System.Threading.Tasks;
+using NetHttp = System.Net.Http;
 
 namespace Windows.Web.Http
 {
@@ -18,9 +19,9 @@ namespace Windows.Web.Http
 
     public sealed class HttpResponseMessage
     {
-        private readonly System.Net.Http.HttpResponseMessage _response;
+        private readonly NetHttp.HttpResponseMessage _response;
 
-        internal HttpResponseMessage(System.Net.Http.HttpResponseMessage response) => _response = response;
+        internal HttpResponseMessage(NetHttp.HttpResponseMessage response) => _response = response;
 
         public HttpStatusCode StatusCode => _response.StatusCode;
 
@@ -33,9 +34,9 @@ namespace Windows.Web.Http
 
     public sealed class HttpClient
     {
-        private readonly System.Net.Http.HttpClient _client = new System.Net.Http.HttpClient();
+        private readonly NetHttp.HttpClient _client = new NetHttp.HttpClient();
 
         public async Task<HttpResponseMessage> PostAsync(Uri uri, IHttpContent content) =>
-            new HttpResponseMessage(await _client.PostAsync(uri, new System.Net.Http.StringContent(((HttpStringContent)content).Content)));
+            new HttpResponseMessage(await _client.PostAsync(uri, new NetHttp.StringContent(((HttpStringContent)content).Content)));
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using LINE.Network.Client;
 using LINE.Command.Client;
-using LINE.Platform;
 
 namespace BackgroundTasks.BackgroundClient
 {

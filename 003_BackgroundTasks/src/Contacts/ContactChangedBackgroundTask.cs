@@ -1,5 +1,4 @@
 using Windows.ApplicationModel.Background;
-using LINE.Setting;
 using LINE.Log;
 using Common.Setting;
 using BackgroundTasks.Helper;
@@ -12,7 +11,7 @@ namespace BackgroundTasks.Contacts
         {
             // The logger must be added before the first Log call, since a background task runs in
             // its own process.
-            BackgroundProjectHelper.Instance.InitializeLogger("BG_CONTACT_CHANGED_TASK");
+            BackgroundProjectHelper2.Instance.InitializeLogger("BG_CONTACT_CHANGED_TASK");
             
             CommonLogger.Log.Debug("Contact changed!!!");
 

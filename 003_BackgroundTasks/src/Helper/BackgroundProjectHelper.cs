@@ -1,11 +1,5 @@
-using AMPKit.Common.Consts;
 using AMPKit.Common.Utility;
 using DID.DBModule;
-using LINE.AllJoyn.API;
-using LINE.DataContact.Chat;
-using LINE.DataContact.Chat.V1.User;
-using LINE.DataContact.Database.V1.Message;
-using LINE.DataContact.Message;
 using LINE.Log;
 using LINE.Modules.LIEModules;
 using System.Collections.Concurrent;

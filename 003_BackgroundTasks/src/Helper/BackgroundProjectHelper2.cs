@@ -10,5 +10,23 @@ namespace BackgroundTasks.Helper
     [Threading(ThreadingModel.Both)]
     internal sealed partial class BackgroundProjectHelper2 : IBackgroundProjectHelperClass
     {
+        internal bool LoggerInitialized { get; set; }
+
+        internal bool DbInitialized { get; set; }
+    }
+
+    internal interface IBackgroundProjectHelperClass
+    {
+        string AutoLoginUserMId { get; }
+        string AutoLoginUserEncryptedIdentity { get; }
+        string AutoLoginUserAuthToken { get; }
+        void InitializeLogger(string name);
+        string GetXLTValue(string key, params string[] values);
+        bool InitializeDatabase();
+    }
+
+    internal interface IBackgroundProjectHelperStatic
+    {
+        BackgroundProjectHelper2 Instance { get; }
     }
 }

@@ -20,5 +20,18 @@ namespace BackgroundTasks.Helper
             this.SenderImagePath = string.Empty;
             this.GroupName = string.Empty;
         }
+
+        public string RepresentativeImagePath { get; set; }
+        public string SenderName { get; set; }
+        public string SenderImagePath { get; set; }
+        public string GroupName { get; set; }
+    }
+
+    internal interface INotificationInfoClass
+    {
+        string RepresentativeImagePath { get; set; }
+        string SenderName { get; set; }
+        string SenderImagePath { get; set; }
+        string GroupName { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using Windows.UI.Xaml.Media.Imaging;
 
 namespace BackgroundTasks.Push
 {
@@ -10,5 +9,9 @@ namespace BackgroundTasks.Push
     internal sealed class IncomingCallInfo : IIncomingCallInfoClass
     {
         
+    }
+
+    internal interface IIncomingCallInfoClass
+    {
     }
 }

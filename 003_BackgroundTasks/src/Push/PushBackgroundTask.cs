@@ -1,4 +1,3 @@
-using AMPKit.BackEnd;
 using BackgroundTasks.BackgroundClient;
 using BackgroundTasks.Helper;
 using BackgroundTasks.Model;
@@ -11,7 +10,6 @@ using LINE.Network;
 using LINE.Network.Client;
 using LINE.Network.Connection;
 using LINE.Network.Session;
-using LINE.TalkBizModule.Service;
 using LINE.ViewModel;
 using Network.Helper;
 using System;
@@ -38,7 +36,7 @@ namespace BackgroundTasks.Push
     {
         #region consts
         private const string LOG_URL = "http://telemetry.example/events";
-        private const int ALLOWABLE_NOTIFICATION_SECONDS = 60;
+        internal const int ALLOWABLE_NOTIFICATION_SECONDS = 60;
         
         private readonly string LOC_KEY_GROUP_INVITATION = "GI";
         private readonly string LOC_KEY_KEY_TIMELINE = "NE";
@@ -116,6 +114,9 @@ namespace BackgroundTasks.Push
             #endregion
 
             #region work
+
+            // Tells the polling task that this task is at work, so the two do not poll at once.
+            IsolatedStorageUtility.SetValue("PushBackgroundRunning", DateTime.Now);
 
             // Stays -1 unless polling sets it, so the later fallback toast check treats the push
             // as not yet synced.

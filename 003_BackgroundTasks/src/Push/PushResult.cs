@@ -10,6 +10,9 @@ namespace BackgroundTasks.Push
     [DataContract]
     public sealed partial class PushResult
     {
+        [DataMember]
+        public long UnixTimeMillis { get; set; }
+
         public string GetCreatedTime(string format)
         {
             // UnixTimeMillis is UTC milliseconds; for example 0 becomes 1970-01-01 00:00 UTC, then

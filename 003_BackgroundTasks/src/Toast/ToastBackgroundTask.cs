@@ -9,7 +9,6 @@ using LINE.Network;
 using LINE.Network.Client;
 using LINE.Network.Connection;
 using LINE.Network.Session;
-using LINE.TalkBizModule.Service;
 using LINE.ViewModel;
 using Newtonsoft.Json;
 using System;

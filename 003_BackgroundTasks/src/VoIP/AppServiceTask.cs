@@ -6,12 +6,10 @@ using LINE.Log;
 using LINE.Network.Session;
 using System.Collections.Generic;
 using TalkBizModule.Database;
-using Windows.Data.Json;
 using Windows.Foundation.Collections;
 using Windows.ApplicationModel.Background;
 using Windows.ApplicationModel;
 using Windows.ApplicationModel.AppService;
-using AMPKit;
 
 namespace BackgroundTasks.VoIP
 {

@@ -4,7 +4,6 @@ using Common.Audio;
 using LINE.IsolatedStorage;
 using LINE.Log;
 using Windows.ApplicationModel.Background;
-using Windows.Networking.BackgroundTransfer;
 using Windows.UI.Notifications;
 
 namespace BackgroundTasks.VoIP
