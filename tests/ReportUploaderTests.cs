@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Nelo;
 using Windows.ApplicationModel.Background;
 using Xunit;
 
 /// <summary>Reaches the uploader's fixed address through a proxy that is the test's collector.</summary>
-public class ReportUploaderTests : TestEnvironment, IDisposable
+public class ReportUploaderTests : TestEnvironment
 {
     private readonly HttpListener _collector = new();
     private readonly List<string> _bodies = new();
@@ -18,10 +17,7 @@ public class ReportUploaderTests : TestEnvironment, IDisposable
 
     public ReportUploaderTests()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = FreePort();
         _collector.Prefixes.Add("http://*:" + port + "/");
         _collector.Start();
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port + "/");
@@ -29,7 +25,7 @@ public class ReportUploaderTests : TestEnvironment, IDisposable
         _folder = Path.Combine(AppData, "TempState", "nelo");
     }
 
-    public void Dispose() => _collector.Close();
+    public override void Dispose() => _collector.Close();
 
     /// <summary>Answers 200, but 202 for a body "accepted" and 500 for a body "fail".</summary>
     private void Serve()
