@@ -25,7 +25,11 @@ public class ReportUploaderTests : TestEnvironment
         _folder = Path.Combine(AppData, "TempState", "nelo");
     }
 
-    public override void Dispose() => _collector.Close();
+    public override void Dispose()
+    {
+        Environment.SetEnvironmentVariable("http_proxy", null);
+        _collector.Close();
+    }
 
     /// <summary>Answers 200, but 202 for a body "accepted" and 500 for a body "fail".</summary>
     private void Serve()
