@@ -9,6 +9,8 @@ using TalkBizModule.Database;
 using Windows.ApplicationModel.Background;
 using Xunit;
 
+#pragma warning disable CS0618 // the polling task is deprecated, and still runs
+
 public class PollingTests : TestEnvironment
 {
     private readonly TalkServer _server;

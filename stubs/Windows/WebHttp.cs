@@ -1,4 +1,4 @@
-// Stand-in for the host (Windows Runtime): Windows.Web.Http, handing on to Http.
+// Stand-in for the host (Windows Runtime): Windows.Web.Http, handing on to System.Net.Http.
 using System;
 using System.Net;
 using System.Threading.Tasks;
