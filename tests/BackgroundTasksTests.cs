@@ -55,12 +55,13 @@ public class BackgroundTasksTests : TestEnvironment
     {
         var connection = new AppServiceConnection();
         var task = new AppService();
-        await new BackgroundTaskInstance(connection).StartAsync(task);
+        await new BackgroundTaskInstance(new AppServiceTriggerDetails(connection)).StartAsync(task);
 
         for (var i = 0; i < 2; i++)
         {
-            var response = await connection.SendMessageAsync(new ValueSet { ["n"] = i });
-            Assert.Equal("Hi from BG task", response["REPLY"]);
+            var response = connection.SendMessageAsync(new ValueSet { ["n"] = i });
+            Assert.True(response.Wait(5000));
+            Assert.Equal("Hi from BG task", response.Result["REPLY"]);
         }
         Assert.Same(task, IncomingCallManager.BackgroundTask);
     }
@@ -74,7 +75,7 @@ public class BackgroundTasksTests : TestEnvironment
         var socket = new DatagramSocket();
         await socket.BindServiceNameAsync(port.ToString());
         var task = new AppService();
-        var instance = new BackgroundTaskInstance(socket);
+        var instance = new BackgroundTaskInstance(new SocketActivityTriggerDetails(new SocketActivityInformation(socket)));
         await instance.RunAsync(task);
 
         using (var sender = new UdpClient())

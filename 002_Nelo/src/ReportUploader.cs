@@ -72,12 +72,12 @@ namespace Nelo
             try
             {
                 Uri uri = new(NELO_URL);
-                HttpClient httpClient = new();
+                using HttpClient httpClient = new();
                 // Both a non-success status (which makes EnsureSuccessStatusCode throw) and a
                 // thrown network error end up as false, so the report file is kept for a later
                 // run.
                 var requestTask = httpClient.PostAsync(uri, new HttpStringContent(body));
-                var response = await requestTask;
+                using var response = await requestTask;
                 response.EnsureSuccessStatusCode();
                 // Only status 200 counts as accepted. Other 2xx codes pass EnsureSuccessStatusCode
                 // but leave the file in place.

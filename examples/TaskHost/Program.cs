@@ -49,7 +49,7 @@ internal static class Program
         }
         else if (options.ContainsKey("--request"))
         {
-            details = connection = new AppServiceConnection();
+            details = new AppServiceTriggerDetails(connection = new AppServiceConnection());
         }
         else if (options.ContainsKey("--trigger-connection"))
         {
@@ -59,7 +59,7 @@ internal static class Program
         {
             var socket = new DatagramSocket();
             socket.BindServiceNameAsync(port).Wait();
-            details = socket;
+            details = new SocketActivityTriggerDetails(new SocketActivityInformation(socket));
             Console.WriteLine("listening for datagrams on 127.0.0.1:" + port);
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the host (Windows Runtime): app-service connections, where the host is the
-// calling side, and datagram sockets over System.Net.Sockets.
+// calling side, socket activity, and datagram sockets over System.Net.Sockets.
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -62,6 +62,17 @@ namespace Windows.ApplicationModel.AppService
     }
 }
 
+namespace Windows.ApplicationModel.Background
+{
+    /// <summary>What the host hands a task that socket activity started.</summary>
+    public sealed class SocketActivityTriggerDetails
+    {
+        public SocketActivityTriggerDetails(Windows.Networking.Sockets.SocketActivityInformation socketInformation) => SocketInformation = socketInformation;
+
+        public Windows.Networking.Sockets.SocketActivityInformation SocketInformation { get; }
+    }
+}
+
 namespace Windows.Networking.Sockets
 {
     public sealed class DatagramSocketMessageReceivedEventArgs
@@ -69,6 +80,13 @@ namespace Windows.Networking.Sockets
         internal DatagramSocketMessageReceivedEventArgs()
         {
         }
+    }
+
+    public sealed class SocketActivityInformation
+    {
+        public SocketActivityInformation(DatagramSocket datagramSocket) => DatagramSocket = datagramSocket;
+
+        public DatagramSocket DatagramSocket { get; }
     }
 
     public sealed class DatagramSocket

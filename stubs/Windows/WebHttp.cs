@@ -17,7 +17,7 @@ namespace Windows.Web.Http
         internal string Content { get; }
     }
 
-    public sealed class HttpResponseMessage
+    public sealed class HttpResponseMessage : IDisposable
     {
         private readonly NetHttp.HttpResponseMessage _response;
 
@@ -30,13 +30,17 @@ namespace Windows.Web.Http
             _response.EnsureSuccessStatusCode();
             return this;
         }
+
+        public void Dispose() => _response.Dispose();
     }
 
-    public sealed class HttpClient
+    public sealed class HttpClient : IDisposable
     {
         private readonly NetHttp.HttpClient _client = new NetHttp.HttpClient();
 
         public async Task<HttpResponseMessage> PostAsync(Uri uri, IHttpContent content) =>
             new HttpResponseMessage(await _client.PostAsync(uri, new NetHttp.StringContent(((HttpStringContent)content).Content)));
+
+        public void Dispose() => _client.Dispose();
     }
 }

@@ -97,9 +97,9 @@ namespace BackgroundTasks.Helper
                 ResourceContext context = new ResourceContext();
                 context.Languages = new List<string> { CultureUtility.GetCurrentUICultureCode() };
 
-                // With values null, the text is used as stored and is not passed through
+                // With no values, the text is used as stored and is not passed through
                 // string.Format, so braces in it cannot throw.
-                if (values == null)
+                if (values == null || values.Length == 0)
                 {
                     xlt = _resourceMap.GetValue(key, context).ValueAsString;
                 }
@@ -113,7 +113,7 @@ namespace BackgroundTasks.Helper
                 {
                     context.Languages = new List<string> { "en" };
 
-                    if (values == null)
+                    if (values == null || values.Length == 0)
                     {
                         xlt = _resourceMap.GetValue(key, context).ValueAsString;
                     }
@@ -190,6 +190,10 @@ namespace BackgroundTasks.Helper
                         mutex.ReleaseMutex();
                     }
                     catch (System.Threading.WaitHandleCannotBeOpenedException){ }
+                    finally
+                    {
+                        mutex?.Dispose();
+                    }
                 }
 
                 LineDB.Instance.Mid = userMId;

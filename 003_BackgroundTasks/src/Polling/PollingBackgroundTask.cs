@@ -41,6 +41,7 @@ namespace BackgroundTasks.Polling
             // Every return inside the try still reaches the finally block, which completes the
             // deferral.
             var deferral = taskInstance.GetDeferral();
+            SpdyClientLayer spdy = null;
             try
             {
                 Profile profile = null;
@@ -81,7 +82,7 @@ namespace BackgroundTasks.Polling
                     ConnectionUrls.TALK_STORED_SERVER_HOST = CommonSettings.Instance.BackgroundTalkServerHost;
                 }
 
-                var spdy = SpdyClientLayer.GetInstance(SpdyClientType.LongPolling);
+                spdy = SpdyClientLayer.GetInstance(SpdyClientType.LongPolling);
                 spdy.InitWithConectionInfo(new Uri(ConnectionUrls.TALK_SERVER_HOST), 7);
 
                 using (var client = new LegyPollingClient())
@@ -90,8 +91,8 @@ namespace BackgroundTasks.Polling
 
                     var listOperation = client.GetOpertaions(allOperationLastRevision, POLLING_COUNT);
 
-                    // An empty result leaves the stored revision unchanged; the return skips
-                    // closing the transport.
+                    // An empty result leaves the stored revision unchanged; the finally block
+                    // closes the transport.
                     if (listOperation == null || listOperation.Count == 0)
                     {
                         return;
@@ -122,6 +123,7 @@ namespace BackgroundTasks.Polling
             }
             finally
             {
+                spdy?.CloseTrasporter(true, true);
                 deferral.Complete();
             }
         }

@@ -276,12 +276,12 @@ namespace BackgroundTasks.Push
                                         }
 
                                         var spdy = SpdyClientLayer.GetInstance(SpdyClientType.LongPolling);
-                                        spdy.InitWithConectionInfo(new Uri(ConnectionUrls.TALK_SERVER_HOST), 7);
 
                                         IList<Operation> operations = null;
 
                                         try
                                         {
+                                            spdy.InitWithConectionInfo(new Uri(ConnectionUrls.TALK_SERVER_HOST), 7);
                                             using (var client = new LegyPollingClient())
                                             {
                                                 // Asks for 10 more than the gap, capped at 50; e.g.
@@ -314,7 +314,7 @@ namespace BackgroundTasks.Push
 
                                                     CommonLogger.Log.Debug(
                                                         string.Format("[polling] op range [{0}]-[{1}] Count:{2}",
-                                                            operations.First().Revision, operations.Last().Revision,
+                                                            operations.FirstOrDefault()?.Revision, operations.LastOrDefault()?.Revision,
                                                             operations.Count));
 
                                                     // Never lets the stored revision move backward if
@@ -337,7 +337,7 @@ namespace BackgroundTasks.Push
                                         }
 
                                         // Released on both success and fetch failure, because the
-                                        // fetch exception is caught just above.
+                                        // setup and fetch exceptions are caught just above.
                                         PollingLockHelper.Release();
 
                                         spdy.CloseTrasporter(true, true);

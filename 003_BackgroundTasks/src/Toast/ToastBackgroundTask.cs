@@ -173,55 +173,59 @@ namespace BackgroundTasks.Toast
             var client = SpdyClientLayer.GetInstance(SpdyClientType.Common);
             client.InitWithConectionInfo(new Uri(ConnectionUrls.TALK_SERVER_HOST), 7);
 
-            Chat chat = new Chat();
-            chat.Id = chatId;
-            // The row is inserted before sending, so the reply is kept locally even if the send
-            // fails.
-            ChatHistory chatHistory = ChatHistoryFactory.Create(chat, message);
-
-            //db insert
-            await ChatDB.Instance.Connection().InsertAsync(chatHistory);
-            //메시지전송작업
-            var userSettings = new UserSettings(profile.Mid);
-
-            Thrift.Service.Message sendMessage = await DIHelper.E2EEVM.EncryptE2EEMessageAsync(chatHistory, false, userSettings);
-            responseData = await LINE.Network.Commander.CompactCommander.Instance.SendCompactMessageAsync(chatHistory.Id, sendMessage);
-            if (responseData.HasError)
+            try
             {
-                // Item2 true means the E2EE error was handled and one retry is worth making; the
-                // message is encrypted again and sent once more, never more than once.
-                var tuple = await DIHelper.E2EEVM.HandleE2EEErrorCode(chatHistory, responseData.ServerErrorCode, userSettings, true);
-                if (tuple.Item2)
+                Chat chat = new Chat();
+                chat.Id = chatId;
+                // The row is inserted before sending, so the reply is kept locally even if the send
+                // fails.
+                ChatHistory chatHistory = ChatHistoryFactory.Create(chat, message);
+
+                //db insert
+                await ChatDB.Instance.Connection().InsertAsync(chatHistory);
+                //메시지전송작업
+                var userSettings = new UserSettings(profile.Mid);
+
+                Thrift.Service.Message sendMessage = await DIHelper.E2EEVM.EncryptE2EEMessageAsync(chatHistory, false, userSettings);
+                responseData = await LINE.Network.Commander.CompactCommander.Instance.SendCompactMessageAsync(chatHistory.Id, sendMessage);
+                if (responseData.HasError)
                 {
-                    sendMessage = await DIHelper.E2EEVM.EncryptE2EEMessageAsync(chatHistory, false, userSettings);
-                    responseData = await LINE.Network.Commander.CompactCommander.Instance.SendCompactMessageAsync(chatHistory.Id, sendMessage);
+                    // Item2 true means the E2EE error was handled and one retry is worth making; the
+                    // message is encrypted again and sent once more, never more than once.
+                    var tuple = await DIHelper.E2EEVM.HandleE2EEErrorCode(chatHistory, responseData.ServerErrorCode, userSettings, true);
+                    if (tuple.Item2)
+                    {
+                        sendMessage = await DIHelper.E2EEVM.EncryptE2EEMessageAsync(chatHistory, false, userSettings);
+                        responseData = await LINE.Network.Commander.CompactCommander.Instance.SendCompactMessageAsync(chatHistory.Id, sendMessage);
+                    }
+                }
+                // 메시지 전송 성공 처리
+                if (!responseData.HasError)
+                {
+                    // On success the server's id, times and SENT status overwrite the local row.
+                    sendMessage = responseData.ResultData as Thrift.Service.Message;
+                    if (sendMessage != null)
+                    {
+                        chatHistory.ServerId = sendMessage.Id;
+                        chatHistory.Status = HistoryStatus.SENT;
+                        chatHistory.CreatedTime = DateUtility.ToDateTime(sendMessage.CreatedTime);
+                        chatHistory.DeliveredTime = DateUtility.ToDateTime(sendMessage.DeliveredTime);
+                        await ChatDB.Instance.Connection().UpdateAsync(chatHistory);
+                    }
+
+                    //read count초기화
+                    await LINE.Network.Commander.TalkCommander.Instance.SendChatCheckedAsync(0, chatId, lastMessageId);
                 }
             }
-            // 메시지 전송 성공 처리
-            if (!responseData.HasError)
+            finally
             {
-                // On success the server's id, times and SENT status overwrite the local row.
-                sendMessage = responseData.ResultData as Thrift.Service.Message;
-                if (sendMessage != null)
-                {
-                    chatHistory.ServerId = sendMessage.Id;
-                    chatHistory.Status = HistoryStatus.SENT;
-                    chatHistory.CreatedTime = DateUtility.ToDateTime(sendMessage.CreatedTime);
-                    chatHistory.DeliveredTime = DateUtility.ToDateTime(sendMessage.DeliveredTime);
-                    await ChatDB.Instance.Connection().UpdateAsync(chatHistory);
-                }
-
-                //read count초기화
-                await LINE.Network.Commander.TalkCommander.Instance.SendChatCheckedAsync(0, chatId, lastMessageId);
+                //close spdy
+                client.CloseTrasporter(true, true);
+                //close database
+                LineDB.Instance.Close();
+                // The connection and both databases are closed even when an exception is thrown.
+                ChatDB.Instance.Close();
             }
-
-            //close spdy
-            client.CloseTrasporter(true, true);
-            //close database
-            LineDB.Instance.Close();
-            // The connection and both databases are closed only when no exception is thrown; an
-            // exception skips these steps.
-            ChatDB.Instance.Close();
 
             return responseData;
         }

@@ -20,7 +20,7 @@ namespace BackgroundTasks.VoIP
         // The app service connection passed as trigger details.
         private AppServiceConnection appServiceConnection;
 
-        // The socket passed as trigger details.
+        // The socket passed in the socket-activity trigger details.
         private DatagramSocket myStream;
 
         public void Run(IBackgroundTaskInstance taskInstance)
@@ -28,7 +28,7 @@ namespace BackgroundTasks.VoIP
             CommonLogger.Log.Info("TapTest,VoIP.AppService Run");
             backgroundTaskInstance = taskInstance;
             // The deferral keeps the task alive for asynchronous requests, and it is completed
-            // only when TriggerDetails is not an AppServiceConnection.
+            // only when TriggerDetails does not carry an AppServiceConnection.
             appServiceDeferral = taskInstance.GetDeferral();
 
             // Retrieve the connection that was passed from the main
@@ -37,7 +37,7 @@ namespace BackgroundTasks.VoIP
             var appServiceConnectionRef = taskInstance.TriggerDetails;
 
             // Verify if the connection reference is of the correct type.
-            appServiceConnection = appServiceConnectionRef as AppServiceConnection;
+            appServiceConnection = (appServiceConnectionRef as AppServiceTriggerDetails)?.AppServiceConnection;
 
             // If the AppServiceConnection is the type what we expect then
             // we proceed to register the request received event.
@@ -53,9 +53,9 @@ namespace BackgroundTasks.VoIP
                 appServiceDeferral.Complete();
             }
 
-            // TriggerDetails is checked again as a DatagramSocket, so one Run can take either the
-            // app-service path or the socket path.
-            myStream = appServiceConnectionRef as DatagramSocket;
+            // TriggerDetails is checked again for socket activity on a DatagramSocket, so one Run
+            // can take either the app-service path or the socket path.
+            myStream = (appServiceConnectionRef as SocketActivityTriggerDetails)?.SocketInformation.DatagramSocket;
             if (myStream != null)
             {
 
