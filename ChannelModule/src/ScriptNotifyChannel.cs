@@ -15,7 +15,7 @@ namespace ChannelModule
 	[Activatable(typeof(IWindowsPhoneNativeFactory), 16777216u)]
 	[MarshalingBehavior(MarshalingType.Agile)]
 	[Threading(ThreadingModel.Both)]
-	public sealed class WindowsPhoneNative : global::ChannelModule.IWindowsPhoneNativeClass, IStringable
+	public sealed class WindowsPhoneNative : IWindowsPhoneNativeClass, IStringable
 	{
 		private readonly ScriptNotifyChannel _channel;
 
@@ -45,12 +45,12 @@ namespace ChannelModule
 	        EventRegistrationTokenTable<ScriptNotifyDelegate>.GetOrCreateEventRegistrationTokenTable(ref ScriptNotify_EventTable).RemoveEventHandler(value);
 	    }
 		
-		public ScriptNotifyChannel([global::System.Runtime.InteropServices.In]  ScriptNotifyDelegate scriptNotify) {
+		public ScriptNotifyChannel([In]  ScriptNotifyDelegate scriptNotify) {
 		    // The constructor registers the callback through the add/remove pair, so there is one
 		    // handler per instance for its lifetime.
 		    WindowsRuntimeMarshal.AddEventHandler<ScriptNotifyDelegate>(add_ScriptNotify, remove_ScriptNotify, scriptNotify);
         }
-		public void notify([global::System.Runtime.InteropServices.In]  string parameter) 
+		public void notify([In]  string parameter) 
 		{
 		    // A null parameter concatenates as empty, so only the prefix is logged.
 		    LINE.Log.CommonLogger.Log.Trace("[Cordova][ScriptNotify] " + parameter);
@@ -61,16 +61,16 @@ namespace ChannelModule
 	}
 	
 	[Version(16777216)]
-	[global::Windows.Foundation.Metadata.Guid(3276109305, 19963, 21523, 112, 45, 252, 197, 182, 226, 27, 9)]
-	[ExclusiveTo(typeof(ChannelModule.WindowsPhoneNative))]
+	[Windows.Foundation.Metadata.Guid(3276109305, 19963, 21523, 112, 45, 252, 197, 182, 226, 27, 9)]
+	[ExclusiveTo(typeof(WindowsPhoneNative))]
 	internal interface IWindowsPhoneNativeFactory
 	{
-		global::ChannelModule.WindowsPhoneNative CreateWindowsPhoneNative([In]  ScriptNotifyDelegate scriptNotify);
+		WindowsPhoneNative CreateWindowsPhoneNative([In]  ScriptNotifyDelegate scriptNotify);
 	}
 	
 	[Version(16777216)]
-	[global::Windows.Foundation.Metadata.Guid(2419482456, 8428, 23780, 84, 32, 243, 164, 164, 87, 223, 66)]
-	[ExclusiveTo(typeof(ChannelModule.WindowsPhoneNative))]
+	[Windows.Foundation.Metadata.Guid(2419482456, 8428, 23780, 84, 32, 243, 164, 164, 87, 223, 66)]
+	[ExclusiveTo(typeof(WindowsPhoneNative))]
 	internal interface IWindowsPhoneNativeClass
 	{
 		/// <summary>
@@ -80,6 +80,6 @@ namespace ChannelModule
 	}
 	
 	[Version(16777216)]
-	[global::Windows.Foundation.Metadata.Guid(202115192, 60028, 22671, 103, 255, 157, 9, 244, 171, 190, 247)]
+	[Windows.Foundation.Metadata.Guid(202115192, 60028, 22671, 103, 255, 157, 9, 244, 171, 190, 247)]
 	public delegate void ScriptNotifyDelegate([In]  string parameter);
 }
