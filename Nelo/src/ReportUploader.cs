@@ -76,8 +76,7 @@ namespace Nelo
                 // Both a non-success status (which makes EnsureSuccessStatusCode throw) and a
                 // thrown network error end up as false, so the report file is kept for a later
                 // run.
-                var requestTask = httpClient.PostAsync(uri, new HttpStringContent(body));
-                using var response = await requestTask;
+                using var response = await httpClient.PostAsync(uri, new HttpStringContent(body));
                 response.EnsureSuccessStatusCode();
                 // Only status 200 counts as accepted. Other 2xx codes pass EnsureSuccessStatusCode
                 // but leave the file in place.
