@@ -52,19 +52,13 @@ namespace BackgroundTasks.Polling
                 {
                     var push = Common.Setting.IsolatedStorageUtility.GetValue<DateTime>("PushBackgroundRunning",
                         null);
-                    var diff = DateTime.Now - push;
-
-                    var minutes = diff.TotalMinutes;
-
-                    if (minutes < 1)
+                    if ((DateTime.Now - push).TotalMinutes < 1)
                         return;
                 }
 
                 BackgroundProjectHelper2.Instance.InitializeLogger("BG_SCHEDULED_TASK");
 
-                var result = BackgroundProjectHelper2.Instance.InitializeDatabase();
-
-                if (result == false)
+                if (BackgroundProjectHelper2.Instance.InitializeDatabase() == false)
                     return;
 
                 // The first stored profile supplies the login mid and auth key; with no profile,

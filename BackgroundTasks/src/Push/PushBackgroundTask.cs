@@ -120,7 +120,7 @@ namespace BackgroundTasks.Push
 
             // Stays -1 unless polling sets it, so the later fallback toast check treats the push
             // as not yet synced.
-            var lastRevision = (long)-1;
+            long lastRevision = -1;
             NotificationInfo notificationInformation = null;
 
             try
