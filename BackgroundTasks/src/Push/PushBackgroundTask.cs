@@ -39,7 +39,7 @@ namespace BackgroundTasks.Push
         internal const int ALLOWABLE_NOTIFICATION_SECONDS = 60;
         
         private readonly string LOC_KEY_GROUP_INVITATION = "GI";
-        private readonly string LOC_KEY_KEY_TIMELINE = "NE";
+        private readonly string LOC_KEY_TIMELINE = "NE";
         private readonly string LOC_KEY_CALL_AUDIO = "CA";
         private readonly string LOC_KEY_CALL_VIDEO = "CV";
         private readonly string LOC_KEY_CALL_CANCEL = "CC";
@@ -193,7 +193,7 @@ namespace BackgroundTasks.Push
                                         pushResult.ChatId, this._mid, false);
 
                                 //노티
-                                if (pushResult.LocalizationTemplateKey == LOC_KEY_KEY_TIMELINE)
+                                if (pushResult.LocalizationTemplateKey == LOC_KEY_TIMELINE)
                                 {
                                     if (pushResult.IsSilent == false &&
                                         settings.NotificationTimeline &&

@@ -21,7 +21,7 @@ namespace BackgroundTasks.VoIP
         private AppServiceConnection appServiceConnection;
 
         // The socket passed in the socket-activity trigger details.
-        private DatagramSocket myStream;
+        private DatagramSocket datagramSocket;
 
         public void Run(IBackgroundTaskInstance taskInstance)
         {
@@ -55,11 +55,11 @@ namespace BackgroundTasks.VoIP
 
             // TriggerDetails is checked again for socket activity on a DatagramSocket, so one Run
             // can take either the app-service path or the socket path.
-            myStream = (appServiceConnectionRef as SocketActivityTriggerDetails)?.SocketInformation.DatagramSocket;
-            if (myStream != null)
+            datagramSocket = (appServiceConnectionRef as SocketActivityTriggerDetails)?.SocketInformation.DatagramSocket;
+            if (datagramSocket != null)
             {
 
-                this.myStream.MessageReceived += ListenerMessageReceived;
+                this.datagramSocket.MessageReceived += ListenerMessageReceived;
             }
 
             // Runs for every trigger type, including after the deferral has already been
@@ -71,7 +71,7 @@ namespace BackgroundTasks.VoIP
         {
             CommonLogger.Log.Info("TapTest,Problem. receive something");
             // Unsubscribes after the first datagram, so later messages are not handled.
-            this.myStream.MessageReceived -= ListenerMessageReceived;
+            this.datagramSocket.MessageReceived -= ListenerMessageReceived;
         }
 
         private async void AppServiceConnection_RequestReceived(AppServiceConnection sender, AppServiceRequestReceivedEventArgs args)
